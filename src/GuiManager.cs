@@ -325,16 +325,16 @@ public class GuiManager : MonoBehaviour
 
 		// Enable next button and set money
 		if (shopID % 4 == 0) {
-			Score.Instance.currency -= 50;
-			ShopButtons [shopID+1].interactable = true;
-		} else if ((shopID % 4) == 1) {
-			Score.Instance.currency -= 100;
-			ShopButtons [shopID+1].interactable = true;
-		} else if ((shopID % 4) == 2) {
 			Score.Instance.currency -= 200;
 			ShopButtons [shopID+1].interactable = true;
-		} else if ((shopID % 4) == 3) {
+		} else if ((shopID % 4) == 1) {
 			Score.Instance.currency -= 400;
+			ShopButtons [shopID+1].interactable = true;
+		} else if ((shopID % 4) == 2) {
+			Score.Instance.currency -= 800;
+			ShopButtons [shopID+1].interactable = true;
+		} else if ((shopID % 4) == 3) {
+			Score.Instance.currency -= 1600;
 		}
 
 		PurchaseBttn.SetActive(false);

@@ -30,6 +30,7 @@ public class Hunter : MonoBehaviour {
 	// Use this for initialization
 	void Start () {
 		target = GameObject.FindGameObjectWithTag ("Player");
+		HPCurrent = HPMax;
 
 		var tmp = GameObject.FindGameObjectsWithTag ("Waypoint");
 		foreach (GameObject tmpObj in tmp) {
