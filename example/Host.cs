@@ -66,6 +66,7 @@ public static class Host
 		gui.Clock.text = "6:00";
 		gui.ShopDesc = Obj("ShopDesc", gui.ShopScreen).AddComponent<Text>();
 		gui.PurchaseBttn = Obj("PurchaseBttn", gui.ShopScreen);
+		gui.PurchaseBttn.SetActive(false);
 		for (int i = 0; i < 16; i++)
 		{
 			gui.ShopButtons[i] = Obj("Upgrade" + i, gui.ShopScreen).AddComponent<Button>();

@@ -173,18 +173,25 @@ namespace UnityEngine
 		{
 			Time.deltaTime = seconds;
 			Time.time += seconds;
-			List<MonoBehaviour> live = Live<MonoBehaviour>();
-			foreach (MonoBehaviour b in live.Where(b => !b.started))
-			{
-				b.started = true;
-				Send(b, "Start");
-			}
-			foreach (MonoBehaviour b in live)
-				if (b.gameObject.activeInHierarchy && !b.gameObject.destroyed) Send(b, "Update");
+			StartNew();
+			foreach (MonoBehaviour b in Live<MonoBehaviour>())
+				if (b.started && b.gameObject.activeInHierarchy && !b.gameObject.destroyed) Send(b, "Update");
 			Physics.Step();
 			foreach (GameObject g in objects.Where(g => g.destroyed && g.transform.parent != null).ToList())
 				g.transform.parent.children.Remove(g.transform);
 			objects.RemoveAll(Doomed);
+			StartNew();
+		}
+
+		// Start goes once to each active behaviour before its first Update, and so before the input
+		// that the host passes on between frames.
+		static void StartNew()
+		{
+			foreach (MonoBehaviour b in Live<MonoBehaviour>().Where(b => !b.started))
+			{
+				b.started = true;
+				Send(b, "Start");
+			}
 		}
 
 		static bool Doomed(GameObject g) { return g.destroyed || g.transform.parent != null && Doomed(g.transform.parent.gameObject); }

@@ -198,7 +198,7 @@ public class GameTests
 		for (int i = 0; i < 9; i++) {
 			Do("attack");
 			Assert.Equal(6, Hunter().HPCurrent);
-			Do("attack", i % 3 == 2 ? "move 0 21" : "move 21 0", "wait 0.1");
+			Do("attack", i % 3 == 2 ? "move 0 21" : "move 21 0");
 		}
 		Assert.Equal(-9, score.KillCount);
 		Assert.Contains("sound: effect h_death", output.ToString());
