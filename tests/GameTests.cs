@@ -195,7 +195,8 @@ public class GameTests
 	public void KillingEveryHunterOfTheMapWinsTheLevel()
 	{
 		Play();
-		for (int i = 0; i < 9; i++) {
+		for (int i = 0; i < 9; i++)
+		{
 			Do("attack");
 			Assert.Equal(6, Hunter().HPCurrent);
 			Do("attack", i % 3 == 2 ? "move 0 21" : "move 21 0");
