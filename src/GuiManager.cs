@@ -187,7 +187,9 @@ public class GuiManager : MonoBehaviour
 						iState = GuiStates.Death;
 					} else if (iState == GuiStates.Winning) {
 						iState = GuiStates.Win;
-						AudioManager.Instance.PlayTrack(1);
+						if (AudioManager.Instance.TrackIndex != 1) {
+							AudioManager.Instance.PlayTrack(1);
+						}
 					} else if (iState == GuiStates.Transition) {
 						iState = GuiStates.Gameplay;
 						AudioManager.Instance.PlayTrack(0);
