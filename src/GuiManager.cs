@@ -378,10 +378,10 @@ public class GuiManager : MonoBehaviour
 		int y = MapController.Instance.CurrPosY;
 		int width = MapController.Instance.width;
 		int height = MapController.Instance.height;
-		int halfWidth = Mathf.FloorToInt (width / 2);
-		int halfHeight = Mathf.FloorToInt (height / 2);
-		int bumpX = Mathf.FloorToInt((halfWidth - x));
-		int bumpY = Mathf.FloorToInt((halfHeight - y));
+		int halfWidth = width / 2;
+		int halfHeight = height / 2;
+		int bumpX = halfWidth - x;
+		int bumpY = halfHeight - y;
 
 		for (int w=0; w<width; w++) {
 			for (int h=0; h<height; h++) {
