@@ -32,10 +32,9 @@ public class Hunter : MonoBehaviour {
 		target = GameObject.FindGameObjectWithTag ("Player");
 		HPCurrent = HPMax;
 
-		var tmp = GameObject.FindGameObjectsWithTag ("Waypoint");
-		foreach (GameObject tmpObj in tmp) {
-			if (tmpObj.activeSelf) {
-				waypoints.Add(tmpObj.transform);
+		foreach (GameObject waypoint in GameObject.FindGameObjectsWithTag ("Waypoint")) {
+			if (waypoint.activeSelf) {
+				waypoints.Add(waypoint.transform);
 			}
 		}
 		currentWaypointIndex = Random.Range (0, waypoints.Count);
