@@ -16,8 +16,7 @@ public class GuiFloatingHealthBar : MonoBehaviour {
 	}
 
 	public GameObject FindInChildren(string myName) {
-		Transform[] tarray = gameObject.GetComponentsInChildren < Transform>() ;
-		foreach (Transform t in tarray) {
+		foreach (Transform t in gameObject.GetComponentsInChildren<Transform>()) {
 			if (t.gameObject.name.Equals(myName)) {		
 				return t.gameObject;
 			}
