@@ -25,8 +25,8 @@ namespace Pathfinding.Util
                 p.next = head;
                 // Installs p only if head is still what p.next points to; otherwise another push
                 // won, so relink and retry.
-                var p2 = Interlocked.CompareExchange(ref head, p, p.next);
-                if (p2 == p.next)
+                var oldHead = Interlocked.CompareExchange(ref head, p, p.next);
+                if (oldHead == p.next)
                     break;
             }
         }
