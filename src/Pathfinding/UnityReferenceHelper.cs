@@ -30,7 +30,7 @@ namespace Pathfinding {
 				guid = Pathfinding.Util.Guid.NewGuid().ToString();
 				Debug.Log("Created new GUID - " + guid);
 			} else {
-				// Search for dupligate
+				// Search for duplicate
 				UnityReferenceHelper[] scripts = FindObjectsOfType(typeof(UnityReferenceHelper)) as UnityReferenceHelper[];
 				foreach (UnityReferenceHelper s in scripts) {
 					if (s != this && guid == s.guid)
